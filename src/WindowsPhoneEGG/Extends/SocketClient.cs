@@ -41,11 +41,11 @@ namespace WindowsPhoneEGG.Extends
                 this._event = new SocketAsyncEventArgs();
                 this._event.RemoteEndPoint = new DnsEndPoint(host, port);
                 this._event.Completed += new EventHandler<SocketAsyncEventArgs>(_event_Completed);
-                this._event.SetBuffer(this._buffer, 0, this._buffer.Length);
 
                 // Only IPv4 addresses are used.
                 this._socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                this._socket.ConnectAsync(_event);
+                if (!this._socket.ConnectAsync(_event))
+                    ProcessConnect(_event);
             }
             catch (Exception e)
             {
@@ -54,7 +54,8 @@ namespace WindowsPhoneEGG.Extends
         }
 
         /// <summary>
-        /// Completions arrive on a worker thread, not the UI thread.
+        /// Completions arrive on a worker thread, not the UI thread. A call that completes at once
+        /// raises no Completed; its caller processes it directly.
         /// </summary>
         private void _event_Completed(object sender, SocketAsyncEventArgs e)
         {
@@ -79,7 +80,8 @@ namespace WindowsPhoneEGG.Extends
             if (e.SocketError == SocketError.Success)
             {
                 // After each send, go back to receiving.
-                _socket.ReceiveAsync(_event);
+                if (!_socket.ReceiveAsync(_event))
+                    ProcessReceive(_event);
 
             }
             else
@@ -96,7 +98,8 @@ namespace WindowsPhoneEGG.Extends
             StatusChangeEventArgs           eR = null;
             ResponseReceivedEventArgs       evR = null;
 
-            if (e.SocketError == SocketError.Success)
+            // 0 bytes: the server has closed the connection, and receiving ends.
+            if (e.SocketError == SocketError.Success && e.BytesTransferred > 0)
             {
                 data = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
                 // Line breaks are dropped, so a message split over several lines is joined with no
@@ -145,9 +148,12 @@ namespace WindowsPhoneEGG.Extends
                 // Replies are sent once the whole chunk is parsed. ProcessSend then resumes
                 // receiving; with no reply, receiving resumes directly.
                 if (!"".Equals(r))
-                    Send(r);
-                else
-                    _socket.ReceiveAsync(_event);
+                {
+                    if (!Send(r))
+                        ProcessSend(_event);
+                }
+                else if (!_socket.ReceiveAsync(_event))
+                    ProcessReceive(_event);
             }
             else
             {
@@ -171,8 +177,11 @@ namespace WindowsPhoneEGG.Extends
         {
             if (e.SocketError == SocketError.Success)
             {
-                // On success, start receiving; the server speaks first with its greeting.
-                _socket.ReceiveAsync(_event);
+                // On success, start receiving; the server speaks first with its greeting. The
+                // receive buffer is set only now, as a connect would send it.
+                _event.SetBuffer(this._buffer, 0, this._buffer.Length);
+                if (!_socket.ReceiveAsync(_event))
+                    ProcessReceive(_event);
             }
             else
             {
@@ -193,7 +202,7 @@ namespace WindowsPhoneEGG.Extends
             byte[] buffer = Encoding.UTF8.GetBytes(message);
             _event.SetBuffer(buffer, 0, buffer.Length);
             // SendAsync returns false when it finished synchronously; in that case Completed is
-            // not raised.
+            // not raised, and the caller processes the send.
             return _socket.SendAsync(_event);
         }
 
