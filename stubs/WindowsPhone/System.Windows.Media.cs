@@ -161,13 +161,15 @@ namespace System.Windows.Media.Imaging
     {
         private static readonly HttpClient Http = new HttpClient();
 
+        private readonly Uri _uriSource;
+
         /// <summary>
         /// Fetches the address, http(s) or file, in the background; ImageOpened follows on the UI
         /// queue once the bytes are here.
         /// </summary>
         public BitmapImage(Uri uriSource)
         {
-            this.UriSource = uriSource;
+            this._uriSource = uriSource;
             Dispatcher dispatcher = this.Dispatcher;
             Task.Run(() => uriSource.IsFile ? File.ReadAllBytes(uriSource.LocalPath) : Http.GetByteArrayAsync(uriSource).Result)
                 .ContinueWith(t => dispatcher.BeginInvoke(() =>
@@ -181,11 +183,9 @@ namespace System.Windows.Media.Imaging
 
         public event EventHandler<RoutedEventArgs> ImageOpened;
 
-        public Uri UriSource { get; private set; }
-
         public override String ToString()
         {
-            return this.UriSource.ToString();
+            return this._uriSource.ToString();
         }
     }
 }

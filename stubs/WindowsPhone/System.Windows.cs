@@ -141,12 +141,6 @@ namespace System.Windows
         public static readonly DependencyProperty OpacityProperty =
             DependencyProperty.Register("Opacity", typeof(Double), typeof(UIElement), new PropertyMetadata(1.0, null));
 
-        public Double Opacity
-        {
-            get { return (Double)this.GetValue(OpacityProperty); }
-            set { this.SetValue(OpacityProperty, value); }
-        }
-
         internal DependencyObject Parent { get; set; }
 
         /// <summary>
