@@ -36,6 +36,9 @@ namespace WindowsPhoneEGG
             // throw.
             if (!_connected && ValidateRemoteHost() && ValidateRemotePort())
             {
+                // A client from an earlier tap, still connecting or failed, is closed first.
+                if (_client != null)
+                    _client.Close();
                 _client = new Extends.SocketClient(this.txtRemoteHost.Text.Trim(),
                     int.Parse(this.txtRemotePort.Text.Trim()));
                 _client.ResponseReceived += new Extends.ResponseReceivedEventHandler(_client_ResponseReceived);
@@ -69,9 +72,11 @@ namespace WindowsPhoneEGG
             if (_timer != null)
                 _timer.Stop();
             _timer = null;
+            // Counted now: the header is set later, when a newer list may have replaced this one.
+            int count = _newlist.ToArray().Length;
             Dispatcher.BeginInvoke(() =>
                 {
-                    queueCounter.Header = "queue (" + _list.ToArray().Length + ")";
+                    queueCounter.Header = "queue (" + count + ")";
             	});
             if (_list != null)
                 _list.Clear();
@@ -110,6 +115,7 @@ namespace WindowsPhoneEGG
                        if (e.isError)
                        {
                            MessageBox.Show("Connection failed");
+                           btnGetQuote.Content = "Connect";
                            _connected = false;
                        }
                        else

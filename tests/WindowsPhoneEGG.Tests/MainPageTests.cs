@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows;
 using Stubs;
 using Xunit;
 
@@ -31,7 +33,7 @@ namespace WindowsPhoneEGG.Tests
         }
 
         [Fact]
-        public void ConnectsToTheBrain()
+        public void ConnectsToTheBrainAndReportsItsClose()
         {
             using (Brain brain = new Brain(0, new String[0]))
             using (Phone phone = new Phone())
@@ -39,6 +41,11 @@ namespace WindowsPhoneEGG.Tests
                 phone.Touch("txtRemoteHost localhost", "txtRemotePort " + brain.Port, "btnGetQuote");
                 phone.Expect("MessageBox: You are now connected to the server !");
                 phone.Expect("btnGetQuote.Content: Disconnect");
+                phone.Expect("queueCounter.Header: queue (0)");
+
+                brain.Dispose();
+                phone.Expect("MessageBox: Connection failed");
+                phone.Expect("btnGetQuote.Content: Connect");
             }
         }
 
@@ -75,6 +82,26 @@ namespace WindowsPhoneEGG.Tests
         }
 
         [Fact]
+        public void ListsSentWhileThePageIsBusyArriveWhole()
+        {
+            using (Brain brain = new Brain(0, new String[0]))
+            using (Phone phone = new Phone())
+            using (ManualResetEventSlim busy = new ManualResetEventSlim())
+            {
+                phone.Touch("txtRemoteHost localhost", "txtRemotePort " + brain.Port, "btnGetQuote");
+                phone.Expect("queueCounter.Header: queue (0)");
+
+                Deployment.Current.Dispatcher.BeginInvoke(busy.Wait);
+                brain.Send(new[] { "file:///egg/a.jpg", "file:///egg/b.jpg" });
+                brain.Send(new[] { "file:///egg/c.jpg" });
+                Thread.Sleep(500);
+                busy.Set();
+                phone.Expect("queueCounter.Header: queue (2)");
+                phone.Expect("queueCounter.Header: queue (1)");
+            }
+        }
+
+        [Fact]
         public void TappingAgainDisconnects()
         {
             using (Brain brain = new Brain(0, new String[0]))
@@ -85,6 +112,9 @@ namespace WindowsPhoneEGG.Tests
                 phone.Touch("btnGetQuote");
                 phone.Expect("btnGetQuote.Content: Connect");
                 phone.Expect("queueCounter.Header: queue");
+                phone.Touch("txtRemoteHost localhost");
+                phone.Expect("txtRemoteHost.Text: localhost");
+                Assert.DoesNotContain("MessageBox: Connection failed", phone.Seen);
             }
         }
     }

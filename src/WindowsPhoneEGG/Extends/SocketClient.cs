@@ -59,19 +59,27 @@ namespace WindowsPhoneEGG.Extends
         /// </summary>
         private void _event_Completed(object sender, SocketAsyncEventArgs e)
         {
-            switch (e.LastOperation)
+            try
             {
-                case SocketAsyncOperation.Connect:
-                    ProcessConnect(e);
-                    break;
-                case SocketAsyncOperation.Receive:
-                    ProcessReceive(e);
-                    break;
-                case SocketAsyncOperation.Send:
-                    ProcessSend(e);
-                    break;
-                default:
-                    throw new Exception("Invalid operation completed");
+                switch (e.LastOperation)
+                {
+                    case SocketAsyncOperation.Connect:
+                        ProcessConnect(e);
+                        break;
+                    case SocketAsyncOperation.Receive:
+                        ProcessReceive(e);
+                        break;
+                    case SocketAsyncOperation.Send:
+                        ProcessSend(e);
+                        break;
+                    default:
+                        throw new Exception("Invalid operation completed");
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                // Close ran on the UI thread while this completion was processed: nothing is left
+                // to do.
             }
         }
 
@@ -79,14 +87,20 @@ namespace WindowsPhoneEGG.Extends
         {
             if (e.SocketError == SocketError.Success)
             {
-                // After each send, go back to receiving.
+                // After each send, go back to receiving, into the receive buffer again.
+                _event.SetBuffer(this._buffer, 0, this._buffer.Length);
                 if (!_socket.ReceiveAsync(_event))
                     ProcessReceive(_event);
 
             }
             else
             {
-                throw new SocketException((int)e.SocketError);
+                // A failed send closes the connection and is reported like a failed connect.
+                Close();
+                StatusChangeEventArgs eR = new StatusChangeEventArgs();
+                eR.type = "CONN";
+                eR.isError = true;
+                OnStatusChange(eR);
             }
         }
 
@@ -98,7 +112,8 @@ namespace WindowsPhoneEGG.Extends
             StatusChangeEventArgs           eR = null;
             ResponseReceivedEventArgs       evR = null;
 
-            // 0 bytes: the server has closed the connection, and receiving ends.
+            // 0 bytes: the server has closed the connection; receiving ends, and the else below
+            // reports it.
             if (e.SocketError == SocketError.Success && e.BytesTransferred > 0)
             {
                 data = Encoding.UTF8.GetString(e.Buffer, 0, e.BytesTransferred);
@@ -125,12 +140,13 @@ namespace WindowsPhoneEGG.Extends
                         else if (_tmp.Equals("NEW"))             _img.Clear();
                         else if (_tmp.Equals("END"))
                         {   
-                            // The handler runs on the UI thread and receives the same _img
-                            // instance, not a copy.
+                            // The handler runs on the UI thread and receives a copy of _img,
+                            // taken now, as this thread goes on with the next list.
+                            List<String> img = new List<String>(_img);
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                 {
                                     evR = new ResponseReceivedEventArgs();
-                                    evR.response = _img;
+                                    evR.response = img;
                                     OnResponseReceived(evR);
                                 });
                         }
@@ -158,6 +174,13 @@ namespace WindowsPhoneEGG.Extends
             else
             {
                 Debug.WriteLine(e.SocketError);
+                // A closed or failed connection is closed here too, and reported like a failed
+                // connect.
+                Close();
+                eR = new StatusChangeEventArgs();
+                eR.type = "CONN";
+                eR.isError = true;
+                OnStatusChange(eR);
             }
         }
 
@@ -208,7 +231,10 @@ namespace WindowsPhoneEGG.Extends
 
         public void Close()
         {
+            // An operation still pending completes unseen once the socket closes.
+            _event.Completed -= _event_Completed;
             _socket.Close();
+            _event.Dispose();
         }
     }
 }

@@ -421,7 +421,18 @@ namespace Microsoft.Phone.Controls
                             // GoToState returns false when the template has no state with this
                             // name.
                             VisualStateManager.GoToState(this, "LoadingState", false);
-                            bitmapImage.ImageOpened += (i, ie) => this.TransitionNow();
+                            // The handler runs once, and only while this brush is still the one
+                            // shown.
+                            EventHandler<RoutedEventArgs> opened = null;
+                            opened = (i, ie) =>
+                                {
+                                    bitmapImage.ImageOpened -= opened;
+                                    if (this.CurrentContentPresentationSite.Background == newBrush)
+                                    {
+                                        this.TransitionNow();
+                                    }
+                                };
+                            bitmapImage.ImageOpened += opened;
                             return;
                         }
                     }
