@@ -73,7 +73,7 @@ namespace WindowsPhoneEGG
                 _timer.Stop();
             _timer = null;
             // Counted now: the header is set later, when a newer list may have replaced this one.
-            int count = _newlist.ToArray().Length;
+            int count = _newlist.Count;
             Dispatcher.BeginInvoke(() =>
                 {
                     queueCounter.Header = "queue (" + count + ")";
