@@ -89,7 +89,7 @@ namespace WindowsPhoneEGG
                 {
                     if (_list.Count == 0)
                         return;
-                    BitmapImage tmp = (BitmapImage)_list.ToArray().GetValue(new Random().Next(_list.ToArray().Length));
+                    BitmapImage tmp = _list[new Random().Next(_list.Count)];
                     if (tmp == _tmp)
                         return;
                     _tmp = tmp;
