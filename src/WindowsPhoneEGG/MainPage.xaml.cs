@@ -17,7 +17,7 @@ namespace WindowsPhoneEGG
         private DispatcherTimer                    _timer;
         private List<BitmapImage>                  _list;
         private List<BitmapImage>                  _newlist;
-        private BitmapImage                        _tmp;
+        private BitmapImage                        _shown;
         private Boolean                            _connected;
 
         // Constructor
@@ -89,15 +89,15 @@ namespace WindowsPhoneEGG
                 {
                     if (_list.Count == 0)
                         return;
-                    BitmapImage tmp = _list[new Random().Next(_list.Count)];
-                    if (tmp == _tmp)
+                    BitmapImage image = _list[new Random().Next(_list.Count)];
+                    if (image == _shown)
                         return;
-                    _tmp = tmp;
+                    _shown = image;
                     System.Diagnostics.Debug.WriteLine("REFRESH");
                     this.mainPanorama.Background = new ImageBrush();
                     this.mainPanorama.Background = new ImageBrush
                     {
-                        ImageSource = tmp,
+                        ImageSource = image,
                         Stretch = Stretch.UniformToFill
                     };
             	};
