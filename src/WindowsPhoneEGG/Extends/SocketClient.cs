@@ -25,7 +25,7 @@ namespace WindowsPhoneEGG.Extends
         private SocketAsyncEventArgs                _event = null;
         private List<String>                        _img = null;
         private byte[]                              _buffer = null;
-        private String                              _tmp = null;
+        private String                              _message = null;
 
         /// <summary>
         /// Constructor
@@ -34,8 +34,8 @@ namespace WindowsPhoneEGG.Extends
         {
             try
             {
-                // A message may span several 2048-byte receives; _tmp carries the unfinished part
-                // over to the next one.
+                // A message may span several 2048-byte receives; _message carries the unfinished
+                // part over to the next one.
                 this._buffer = new byte[2048];
                 this._img = new List<String>();
                 this._event = new SocketAsyncEventArgs();
@@ -108,7 +108,7 @@ namespace WindowsPhoneEGG.Extends
         {
             String[]                        lines = null;
             String                          data = "";
-            String                          r = "";
+            String                          reply = "";
             StatusChangeEventArgs           eR = null;
             ResponseReceivedEventArgs       evR = null;
 
@@ -126,19 +126,19 @@ namespace WindowsPhoneEGG.Extends
                     if (line.Length < 1)
                         continue;
 
-                    // A line without a trailing '#' is a partial message. Appending to a null _tmp
-                    // works as if it were empty.
+                    // A line without a trailing '#' is a partial message. Appending to a null
+                    // _message works as if it were empty.
                     if (!line.Substring(line.Length - 1,1).Equals("#"))
-                        _tmp += line;
+                        _message += line;
                     else
                     {
-                        _tmp += line.Substring(0,line.Length - 1);
+                        _message += line.Substring(0,line.Length - 1);
                         // "HELLOEGG" gets the reply "HELLOBRAIN", "NEW" starts a fresh list, "END"
                         // publishes it, "CONNECTED" reports success, and anything else is an image
                         // address.
-                        if      (_tmp.Equals("HELLOEGG"))        r += "HELLOBRAIN";
-                        else if (_tmp.Equals("NEW"))             _img.Clear();
-                        else if (_tmp.Equals("END"))
+                        if      (_message.Equals("HELLOEGG"))        reply += "HELLOBRAIN";
+                        else if (_message.Equals("NEW"))             _img.Clear();
+                        else if (_message.Equals("END"))
                         {   
                             // The handler runs on the UI thread and receives a copy of _img,
                             // taken now, as this thread goes on with the next list.
@@ -150,22 +150,22 @@ namespace WindowsPhoneEGG.Extends
                                     OnResponseReceived(evR);
                                 });
                         }
-                        else if (_tmp.Equals("CONNECTED"))
+                        else if (_message.Equals("CONNECTED"))
                         {
                             eR = new StatusChangeEventArgs();
                             eR.type = "CONN";
                             eR.isError = false;
                             OnStatusChange(eR);
                         }
-                        else                                     _img.Add(_tmp);
-                        _tmp = "";
+                        else                                     _img.Add(_message);
+                        _message = "";
                     }  
                 }
                 // Replies are sent once the whole chunk is parsed. ProcessSend then resumes
                 // receiving; with no reply, receiving resumes directly.
-                if (!"".Equals(r))
+                if (!"".Equals(reply))
                 {
-                    if (!Send(r))
+                    if (!Send(reply))
                         ProcessSend(_event);
                 }
                 else if (!_socket.ReceiveAsync(_event))
