@@ -95,12 +95,7 @@ namespace WindowsPhoneEGG.Extends
             }
             else
             {
-                // A failed send closes the connection and is reported like a failed connect.
-                Close();
-                StatusChangeEventArgs eR = new StatusChangeEventArgs();
-                eR.type = "CONN";
-                eR.isError = true;
-                OnStatusChange(eR);
+                CloseOnError();
             }
         }
 
@@ -174,13 +169,7 @@ namespace WindowsPhoneEGG.Extends
             else
             {
                 Debug.WriteLine(e.SocketError);
-                // A closed or failed connection is closed here too, and reported like a failed
-                // connect.
-                Close();
-                eR = new StatusChangeEventArgs();
-                eR.type = "CONN";
-                eR.isError = true;
-                OnStatusChange(eR);
+                CloseOnError();
             }
         }
 
@@ -227,6 +216,19 @@ namespace WindowsPhoneEGG.Extends
             // SendAsync returns false when it finished synchronously; in that case Completed is
             // not raised, and the caller processes the send.
             return _socket.SendAsync(_event);
+        }
+
+        /// <summary>
+        /// A failed send or receive, or a connection the server closed, closes the socket and is
+        /// reported like a failed connect.
+        /// </summary>
+        private void CloseOnError()
+        {
+            Close();
+            StatusChangeEventArgs eR = new StatusChangeEventArgs();
+            eR.type = "CONN";
+            eR.isError = true;
+            OnStatusChange(eR);
         }
 
         public void Close()
